@@ -1,6 +1,9 @@
 using System;
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
 using System.Threading;
+using System.Threading.Tasks;
 using NUnit.Framework;
 
 namespace Melmedex.Apip.Client.Tests
@@ -138,6 +141,60 @@ namespace Melmedex.Apip.Client.Tests
         {
             ApipClient client = new ApipClient(new MockApipClientInfo());
             Assert.DoesNotThrow(() => client.AddData((string)null, (string)null));
+        }
+
+        [Test]
+        public void Test_Stop_Should_Send_Data_To_Server_And_Not_Throw_When_Server_Is_Gone()
+        {
+            TcpListener portFinder = new TcpListener(IPAddress.Loopback, 0);
+            portFinder.Start();
+            string server = "localhost:" + ((IPEndPoint)portFinder.LocalEndpoint).Port + "/apip/";
+            portFinder.Stop();
+            HttpListener listener = new HttpListener();
+            listener.Prefixes.Add("http://" + server);
+            listener.Start();
+            Task<string> received = Task.Run(() =>
+            {
+                HttpListenerContext context = listener.GetContext();
+                using (StreamReader reader = new StreamReader(context.Request.InputStream))
+                {
+                    string body = reader.ReadToEnd();
+                    context.Response.Close();
+                    return body;
+                }
+            });
+
+            ApipClient client = new ApipClient(new ServerClientInfo(server));
+            client.Start();
+            client.AddData("key1", "JUnk");
+            client.AddData("key2", true);
+            client.Stop();
+            listener.Close();
+
+            string contents = received.Result;
+            StringAssert.Contains("ApplicationName,TestApplication", contents);
+            StringAssert.Contains("ApplicationGuid,936439C7-FA3B-4868-80A9-F33E91627296", contents);
+            StringAssert.Contains("OperatingSystem,", contents);
+            StringAssert.Contains("key1,JUnk", contents);
+            StringAssert.Contains("key2,1", contents);
+
+            client.AddData("key3", 3);
+            Assert.DoesNotThrow(() => client.SendAll());
+        }
+
+        private class ServerClientInfo : MockApipClientInfo, IApipClientInfo
+        {
+            private string _server;
+
+            public ServerClientInfo(string server)
+            {
+                _server = server;
+            }
+
+            public new string AnalyticsServerUrl
+            {
+                get { return _server; }
+            }
         }
     }
 }

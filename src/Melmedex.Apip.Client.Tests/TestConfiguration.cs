@@ -151,6 +151,18 @@ namespace Melmedex.Apip.Client.Tests
         }
 
         [Test]
+        public void Test_Missing_Configuration_Files_Allow_Globally_And_In_Region_But_Not_By_User()
+        {
+            using (MockConfigurationFilesProvider configFile = new MockConfigurationFilesProvider())
+            {
+                Configuration config = new Configuration(configFile);
+                Assert.IsTrue(config.IsAllowedByGlobalConfiguration);
+                Assert.IsTrue(config.IsAllowedInRegion);
+                Assert.IsFalse(config.IsEnabledByUser);
+            }
+        }
+
+        [Test]
         public void Test_ApipHelper_Methods_Should_Not_Throw_Any_Exceptions()
         {
             Assert.DoesNotThrow(() => Utilities.GetGeoID());
