@@ -28,7 +28,8 @@ namespace Melmedex.Apip.Client.Example
                 return;
             }
 
-            ApipClient client = new ApipClient(new ExampleClientInfo(config.GetAnalyticsServerUrl()));
+            ExampleClientInfo clientInfo = new ExampleClientInfo(config.GetAnalyticsServerUrl());
+            ApipClient client = new ApipClient(clientInfo);
             client.Start();
             for (int i = 1; i < args.Length; i++)
             {
@@ -44,7 +45,7 @@ namespace Melmedex.Apip.Client.Example
                     client.AddData(pair[0], value);
             }
             client.Stop();
-            Console.WriteLine("Sent to " + config.GetAnalyticsServerUrl());
+            Console.WriteLine("Sent to " + clientInfo.AnalyticsServerUrl);
         }
     }
 
