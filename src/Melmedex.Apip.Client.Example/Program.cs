@@ -19,10 +19,13 @@ namespace Melmedex.Apip.Client.Example
                 config.SaveUserSetting(answer != null && answer.Trim().StartsWith("y", StringComparison.OrdinalIgnoreCase));
             }
 
-            Console.WriteLine("IsAllowedByGlobalConfiguration: " + config.IsAllowedByGlobalConfiguration);
-            Console.WriteLine("IsEnabledByUser: " + config.IsEnabledByUser);
-            Console.WriteLine("IsAllowedInRegion: " + config.IsAllowedInRegion);
-            if (!config.IsAllowedByGlobalConfiguration || !config.IsEnabledByUser || !config.IsAllowedInRegion)
+            bool allowedByGlobal = config.IsAllowedByGlobalConfiguration;
+            bool enabledByUser = config.IsEnabledByUser;
+            bool allowedInRegion = config.IsAllowedInRegion;
+            Console.WriteLine("IsAllowedByGlobalConfiguration: " + allowedByGlobal);
+            Console.WriteLine("IsEnabledByUser: " + enabledByUser);
+            Console.WriteLine("IsAllowedInRegion: " + allowedInRegion);
+            if (!allowedByGlobal || !enabledByUser || !allowedInRegion)
             {
                 Console.WriteLine("Nothing is sent.");
                 return;
