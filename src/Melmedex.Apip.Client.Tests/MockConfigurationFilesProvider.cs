@@ -14,9 +14,9 @@ namespace Melmedex.Apip.Client.Tests
         #region Initialization
         public MockConfigurationFilesProvider()
         {
-            _globalConfigFile = System.IO.Path.Combine(Path.GetTempPath(), "ApipConfig.txt");
-            _userConfigFile = System.IO.Path.Combine(Path.GetTempPath(), "ApipUserConfig.txt");
-            _regionConfigFile = System.IO.Path.Combine(Path.GetTempPath(), "ApipRegionConfig.xml");
+            _globalConfigFile = Path.Combine(Path.GetTempPath(), "ApipConfig.txt");
+            _userConfigFile = Path.Combine(Path.GetTempPath(), "ApipUserConfig.txt");
+            _regionConfigFile = Path.Combine(Path.GetTempPath(), "ApipRegionConfig.xml");
         }
         #endregion End of Region Initialization
 

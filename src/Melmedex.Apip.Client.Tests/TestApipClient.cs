@@ -16,8 +16,8 @@ namespace Melmedex.Apip.Client.Tests
         {
             ApipClient client = new ApipClient(new MockApipClientInfo());
             client.SetEnableDebugMode(true);
-            string debugFolder = System.IO.Path.Combine(Path.GetTempPath(), "ApipTests");
-            System.IO.Directory.CreateDirectory(debugFolder);
+            string debugFolder = Path.Combine(Path.GetTempPath(), "ApipTests");
+            Directory.CreateDirectory(debugFolder);
             try
             {
                 client.SetDebugDumpFolderPath(debugFolder);
@@ -53,8 +53,8 @@ namespace Melmedex.Apip.Client.Tests
         {
             ApipClient client = new ApipClient(new MockApipClientInfo());
             client.SetEnableDebugMode(true);
-            string debugFolder = System.IO.Path.Combine(Path.GetTempPath(), "ApipTests");
-            System.IO.Directory.CreateDirectory(debugFolder);
+            string debugFolder = Path.Combine(Path.GetTempPath(), "ApipTests");
+            Directory.CreateDirectory(debugFolder);
             try
             {
                 client.SetDebugDumpFolderPath(debugFolder);
@@ -80,8 +80,8 @@ namespace Melmedex.Apip.Client.Tests
         {
             ApipClient client = new ApipClient(new MockApipClientInfo());
             client.SetEnableDebugMode(true);
-            string debugFolder = System.IO.Path.Combine(Path.GetTempPath(), "ApipTests");
-            System.IO.Directory.CreateDirectory(debugFolder);
+            string debugFolder = Path.Combine(Path.GetTempPath(), "ApipTests");
+            Directory.CreateDirectory(debugFolder);
             try
             {
                 client.SetDebugDumpFolderPath(debugFolder);
@@ -110,8 +110,8 @@ namespace Melmedex.Apip.Client.Tests
         {
             ApipClient client = new ApipClient(new MockApipClientInfo());
             client.SetEnableDebugMode(true);
-            string debugFolder = System.IO.Path.Combine(Path.GetTempPath(), "ApipTests");
-            System.IO.Directory.CreateDirectory(debugFolder);
+            string debugFolder = Path.Combine(Path.GetTempPath(), "ApipTests");
+            Directory.CreateDirectory(debugFolder);
             try
             {
                 client.SetDebugDumpFolderPath(debugFolder);
