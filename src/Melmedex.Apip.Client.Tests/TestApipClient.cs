@@ -140,7 +140,7 @@ namespace Melmedex.Apip.Client.Tests
         public void Test_Adding_Data_With_Null_As_Key_And_Data_Should_Not_Raise_Any_Exceptions()
         {
             ApipClient client = new ApipClient(new MockApipClientInfo());
-            Assert.DoesNotThrow(() => client.AddData((string)null, (string)null));
+            Assert.DoesNotThrow(() => client.AddData(null, null));
         }
 
         [Test]
