@@ -18,7 +18,7 @@ namespace Melmedex.Apip.Client.Tests
             _userConfigFile = Path.Combine(Path.GetTempPath(), "ApipUserConfig.txt");
             _regionConfigFile = Path.Combine(Path.GetTempPath(), "ApipRegionConfig.xml");
         }
-        #endregion End of Region Initialization
+        #endregion End of Initialization
 
         #region Public Methods
         public string GetGlobalConfigurationFilePath()
@@ -70,7 +70,7 @@ namespace Melmedex.Apip.Client.Tests
                 file.Write(textBlob);
             }
         }
-        #endregion End of Internal TestingMethods
+        #endregion End of Internal Testing Methods
 
         #region IDisposable
         public void Dispose()
